@@ -23,6 +23,7 @@ using Newtonsoft.Json;
 using Valvoto.Launcher.Initializer;
 using System.Windows.Forms;
 using System.Diagnostics;
+using SplashWindow = App.Languages.CenteredWindow;
 
 namespace Launcher
 {

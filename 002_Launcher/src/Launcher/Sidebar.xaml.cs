@@ -55,7 +55,7 @@ namespace Launcher
 
         private void Initializeanguage()
         {
-            string selectLanguage = ConfigManager.Get<string>("Language", null);
+            string selectLanguage = ConfigManager.Get<string>("Lang", null);
             AppState.GetInstance().MainModels.LocalizedResource = LocalizationManager.Instance.GetResourcesDictionary(selectLanguage);
 
             foreach (var language in LocalizationManager.Instance.ListResources())
@@ -94,8 +94,8 @@ namespace Launcher
                         LocalizationManager.Instance.ChangeLanguage(radioButton.Content.ToString());
                         AppState.GetInstance().MainModels.LocalizedResource = LocalizationManager.Instance.GetResourcesDictionary(radioButton.Content.ToString());
                         // registry에 저장
-                        RegistryHelper.SetRegistryValue(ConfigManager.Get<string>("ProgramDataPath"), "Language", radioButton.Content.ToString());
-                        ConfigManager.Set<string>("Language", radioButton.Content.ToString());
+                        RegistryHelper.SetRegistryValue(ConfigManager.Get<string>("ProgramDataPath"), "Lang", radioButton.Content.ToString());
+                        ConfigManager.Set<string>("Lang", radioButton.Content.ToString());
                         LanguageButtonClick?.Invoke(s, e);
                     }
                 };

@@ -14,7 +14,7 @@ namespace App.Languages
         public ButtonPanelView()
         {InitializeComponent();
 
-            DataContext = AppLocator.Current2().MainModels;
+            DataContext = AppState.GetInstance().MainModels;
         }
 
         /// <summary>

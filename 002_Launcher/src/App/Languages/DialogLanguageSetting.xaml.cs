@@ -23,7 +23,7 @@ namespace App.Languages
 
 			InitializeComponent();
 
-			this.DataContext = AppLocator.Current2().MainModels;
+			this.DataContext = AppState.GetInstance().MainModels;
 
 			LoadLanguages();
 
@@ -76,7 +76,7 @@ namespace App.Languages
 		private void LoadLanguages()
 		{
 			string language = ConfigManager.Get<string>("ps_registry_language");
-			AppLocator.Current2().MainModels.LocalizedResource = LocalizationManager.Instance.GetResourcesDictionary(language);
+			AppState.GetInstance().MainModels.LocalizedResource = LocalizationManager.Instance.GetResourcesDictionary(language);
 
 			
 			foreach (var item in LocalizationManager.Instance.ListResources())
@@ -115,7 +115,7 @@ namespace App.Languages
 							// persist the same code.
 							LocalizationManager.Instance.ChangeLanguage(button.Content.ToString());
 
-							AppLocator.Current2().MainModels.LocalizedResource =
+							AppState.GetInstance().MainModels.LocalizedResource =
 								LocalizationManager.Instance.GetResourcesDictionary(button.Content.ToString());
 
 							RegistryHelper.SetRegistryValue(

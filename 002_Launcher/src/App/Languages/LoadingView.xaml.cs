@@ -18,7 +18,7 @@ namespace App.Languages
         {
             InitializeComponent();
 
-            DataContext = AppLocator.Current2().MainModels;
+            DataContext = AppState.GetInstance().MainModels;
         }
 
         private string _Value;

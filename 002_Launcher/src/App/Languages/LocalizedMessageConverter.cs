@@ -30,7 +30,7 @@ namespace App.Languages
             {
                 // Throws if the key held in the third value is missing from the resource
                 // dictionary.
-                String resource = AppLocator.Current2().MainModels.LocalizedResource[values[2].ToString()];
+                String resource = AppState.GetInstance().MainModels.LocalizedResource[values[2].ToString()];
 
                 // Formats only when the resource contains a {0} placeholder.
                 if (resource.Contains("{0}") && values[1].ToString() != null)

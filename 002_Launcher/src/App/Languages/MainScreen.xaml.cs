@@ -13,7 +13,7 @@ namespace App.Languages
         public ActionPanel()
         {
             InitializeComponent();
-            this.DataContext = AppLocator.Current2().MainModels;
+            this.DataContext = AppState.GetInstance().MainModels;
         }
 
         /// <summary>

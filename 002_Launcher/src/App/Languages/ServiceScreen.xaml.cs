@@ -53,7 +53,7 @@ namespace App.Languages
                     }
             }
 
-            this.DataContext = AppLocator.Current2().MainModels;
+            this.DataContext = AppState.GetInstance().MainModels;
 
             _launchHandler = new GameStart();
             _launchHandler.ProcessCompleted += (result) =>
@@ -180,7 +180,7 @@ namespace App.Languages
         /// Order matters: update check first, then the button is disabled, then the multi-client
         /// policy check, then the launch.
         /// </summary>
-        private async void ConfigCallCompleted(bool result, int serverIndex)
+        private async Task ConfigCallCompleted(bool result, int serverIndex)
         {
             await UpdateManager.Instance.CheckGameUpdate("StartUp.pgf");
 

@@ -3,7 +3,7 @@ namespace App.Languages
     /// <summary>
     /// ランチャー状態遷移状態管理クラス
     /// </summary>
-    public sealed class StatusModel : NotifyBase
+    public sealed class StatusModel : ObservableBase
     {
         /// <summary>
         /// This is a lazily created single instance. The lock makes sure two threads that read it
@@ -50,7 +50,7 @@ namespace App.Languages
                 if (_StatusCode != value)
                 {
                     _StatusCode = value;
-                    OnChange(nameof(StatusCode));
+                    OnPropertyChanged(nameof(StatusCode));
                 }
             }
         }
