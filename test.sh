@@ -27,5 +27,16 @@ else
     count 0 1
 fi
 
+# The launcher's classes that touch no WPF or WinForms type are tested under .NET.
+out=$(dotnet test 002_Launcher/tests/Launcher.Tests.csproj --no-build 2>&1)
+echo "$out"
+summary=$(echo "$out" | grep -o 'Failed: *[0-9]*, Passed: *[0-9]*' | tail -1)
+if [ -n "$summary" ]; then
+    read -r bad good <<< "$(echo "$summary" | grep -o '[0-9]\+' | tr '\n' ' ')"
+    count "$good" "$bad"
+else
+    count 0 1
+fi
+
 echo "$passed passed, $failed failed"
 [ "$failed" -eq 0 ]
