@@ -14,7 +14,8 @@ namespace Valvoto.Launcher.Reporter.Tests
         [Fact]
         public void MID_IsThisMachinesId()
         {
-            Assert.Equal(File.ReadAllText("/etc/machine-id").Trim(), Main.MID);
+            string idFile = new[] { "/etc/machine-id", "/var/lib/dbus/machine-id" }.First(File.Exists);
+            Assert.Equal(File.ReadAllText(idFile).Trim(), Main.MID);
         }
 
         [Fact]

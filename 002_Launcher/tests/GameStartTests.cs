@@ -58,9 +58,10 @@ namespace Launcher.Tests
         {
             using var server = new TestServer();
             ConfigManager.Set("Config.CDN.LauncherVersion", typeof(UpdateManager).Assembly.GetName().Version.ToString());
-            ConfigManager.Set("COM.URL.Launcher", server.Url + "/Hackshield_Launcher.exe");
+            ConfigManager.Set("COM.URL.Launcher", server.Add("/Hackshield_Launcher.exe", "new launcher"));
+            ConfigManager.Set("COM.FileName.PatchDirectory", Path.Combine(Path.GetTempPath(), "update" + Guid.NewGuid().ToString("N")));
 
-            Assert.True(await UpdateManager.Instance.CheckLauncherUpdate(null, true));
+            Assert.True(await UpdateManager.Instance.CheckLauncherUpdate(null, false));
             Assert.Empty(server.Requests);
         }
 
@@ -173,7 +174,7 @@ namespace Launcher.Tests
             for (int i = 0; i < 3; i++)
             {
                 clients.Add(Process.Start(Path.Combine(client.Directory, client.Name), "30"));
-                await Task.Delay(1100);
+                await Task.Delay(200);
             }
 
             PolicyManager.CheckMultiClientPolicy(client.Name, 1);
