@@ -70,8 +70,8 @@ namespace Valvoto.Launcher.Updater
         /// <summary>
         /// When the version recorded in the game folder (GameConfig.Directory) differs from the
         /// configured one (GameConfig.Version), extracts the patch (GameConfig.PatchUrl, a zip)
-        /// into the game folder and records the configured version. The start-up file names the
-        /// profile of the other screens and does not change the check.
+        /// into the game folder and records the configured version. The version is recorded per
+        /// game folder, whichever start-up file the caller names.
         /// </summary>
         public async Task CheckGameUpdate(string? startUpFile = null)
         {
