@@ -37,8 +37,8 @@ namespace Valvoto.Launcher.Initializer.Handler
         public event Action<bool>? CallAndConfigCompleted;
 
         /// <summary>
-        /// The values are kept in the configuration under "COM." keys for the classes that read
-        /// them, such as the updater's file name and the launcher's download address.
+        /// The values that other classes read are kept in the configuration under "COM." keys:
+        /// the updater's file name, the patch folder and the launcher's download address.
         /// </summary>
         public ExternalConfigHandler(string updaterFile, string settingFile, string patchDirectory, string titleName, string logSection, string logFile, string launcherUrl, string externalIniUrl, string serviceTermsUrl)
         {
@@ -46,14 +46,8 @@ namespace Valvoto.Launcher.Initializer.Handler
             _externalIniUrl = externalIniUrl;
 
             ConfigManager.Set("COM.FileName.Updater", updaterFile);
-            ConfigManager.Set("COM.FileName.Setting", settingFile);
             ConfigManager.Set("COM.FileName.PatchDirectory", patchDirectory);
-            ConfigManager.Set("COM.FileName.TitleName", titleName);
-            ConfigManager.Set("COM.SectionName.LogSettings", logSection);
-            ConfigManager.Set("COM.FileName.WebLog", logFile);
             ConfigManager.Set("COM.URL.Launcher", launcherUrl);
-            ConfigManager.Set("COM.URL.ExternalIni", externalIniUrl);
-            ConfigManager.Set("COM.URL.ServiceTerms", serviceTermsUrl);
         }
 
         /// <summary>
