@@ -54,10 +54,14 @@ namespace Valvoto.Launcher.Policy
         }
 
         /// <summary>
-        /// When more processes of that name run than allowed, ends the newest extra ones.
+        /// When more processes of that name run than allowed, ends the newest extra ones. With no
+        /// name there are no game processes of that name, so none ends.
         /// </summary>
         public static void CheckMultiClientPolicy(string processName, int allowedCount)
         {
+            if (string.IsNullOrEmpty(processName))
+                return;
+
             var oldestFirst = Process.GetProcessesByName(processName).OrderBy(StartTimeOf);
             foreach (var process in oldestFirst.Skip(allowedCount))
             {
