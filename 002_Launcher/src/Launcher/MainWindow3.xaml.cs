@@ -39,7 +39,7 @@ namespace Launcher
                 NotificationPanel.Visibility = Visibility.Visible;
             };
             MainPanel.CloseBtnClicked += (_, _) => CloseLauncher();
-            NotificationPanel.ClosedBtnClicked += (_, _) => NotificationPanel.Visibility = Visibility.Collapsed;
+            NotificationPanel.ClosedBtnClicked += (_, _) => NotificationPanel.Visibility = Visibility.Hidden;
             ShutdownPromptPanel.RequestShutdown += () => Application.Current.Shutdown();
             LaunchPanel.showOSAlert += (_, _) =>
                 MessageBox.Show(LocalizationResource.GetLocalizedTextWithCode("ERS_OS_VERSION"), Title);
