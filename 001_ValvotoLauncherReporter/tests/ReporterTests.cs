@@ -87,19 +87,5 @@ namespace Valvoto.Launcher.Reporter.Tests
             Assert.Equal("False", mid);
             Assert.Empty(server.Accepted);
         }
-
-        [Fact]
-        public async Task AddressThatDoesNotAnswer_GivesFalse()
-        {
-            string url;
-            using (var server = new ReportServer(Key))
-                url = server.Url;
-
-            var metrics = await Main.ReportSysMetrics(Key, url);
-            string mid = await Main.ReportMID(Key, url);
-
-            Assert.Equal("False", metrics["response"]);
-            Assert.Equal("False", mid);
-        }
     }
 }

@@ -11,7 +11,7 @@ namespace App.Languages
     public sealed partial class LoadingView : UserControl
     {
         /// <summary>
-        /// Sets the view's DataContext to the shared MainModels from AppLocator, so bindings in the
+        /// Sets the view's DataContext to the shared MainModels from AppState, so bindings in the
         /// XAML resolve against it.
         /// </summary>
         public LoadingView()
