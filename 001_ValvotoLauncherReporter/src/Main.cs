@@ -115,8 +115,8 @@ namespace Valvoto.Launcher.Reporter
                     boot_disk = metrics.boot_disk,
                     board_uuid = metrics.board?["id"],
                     bios_release_date = metrics.bios?["UUID"],
-                    os_install_date = metrics.os?["OSLanguage"],
-                    os_lang = metrics.os?["WindowsDirectory"],
+                    os_install_date = metrics.os != null && metrics.os.ContainsKey("InstallDate") ? metrics.os["InstallDate"] : null,
+                    os_lang = metrics.os?["OSLanguage"],
                     os_user = metrics.os?["UserName"],
                     os_locale = metrics.os?["Locale"],
                     metrics = metrics,
@@ -349,8 +349,7 @@ namespace Valvoto.Launcher.Reporter
             {
                 var result = new List<Dictionary<string, string>>();
 
-                var ramQuery = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory");
-
+                using (var ramQuery = new ManagementObjectSearcher("SELECT * FROM Win32_PhysicalMemory"))
                 foreach (ManagementObject memory in ramQuery.Get())
                 {
                     // The raw SMBIOS code is kept next to the decoded name, so an unrecognized
@@ -391,13 +390,14 @@ namespace Valvoto.Launcher.Reporter
                         return "DDR3";
                     case "26":
                         return "DDR4";
-                    // Both codes map to DDR5; anything not listed falls through to the UNKNOWN
-                    // text, which embeds the raw value.
+                    // Anything not listed falls through to the UNKNOWN text, which embeds the raw
+                    // value.
                     case "28":
+                        return "LPDDR2";
                     case "34":
                         return "DDR5";
                     case "29":
-                        return "EDO";
+                        return "LPDDR3";
                     default:
                         return "UNKNOWN ("+ rawValue + ")";
                 }
@@ -455,8 +455,8 @@ namespace Valvoto.Launcher.Reporter
                                 var deviceId = logical["DeviceID"]?.ToString();
                                 // WMI returns Size as a boxed UInt64, or null for drives without
                                 // media, and the null falls back to zero before the unbox.
-                                ulong size = (ulong)(logical["Size"] ?? 0);
-                                ulong free = (ulong)(logical["FreeSpace"] ?? 0);
+                                ulong size = (ulong)(logical["Size"] ?? 0UL);
+                                ulong free = (ulong)(logical["FreeSpace"] ?? 0UL);
 
                                 // Keeps one decimal place, so 500107862016 bytes becomes "465.8
                                 // GB".
@@ -723,6 +723,10 @@ namespace Valvoto.Launcher.Reporter
                             { "message", ex3.Message }
                         });
                     }  
+                    finally
+                    {
+                        process.Dispose();
+                    }
                 }
 
                 return result;
