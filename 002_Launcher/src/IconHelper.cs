@@ -12,7 +12,7 @@ public static class IconHelper
     public static ImageSource GetAppIconSource()
     {
         var iconPath = System.Reflection.Assembly.GetEntryAssembly()!.Location;
-        var icon = Icon.ExtractAssociatedIcon(iconPath);
+        using var icon = Icon.ExtractAssociatedIcon(iconPath);
 
         var bitmapSource = GetConvertedIcon(icon);
 

@@ -62,13 +62,14 @@ public sealed class TrayIcon
 
         protected override void OnRenderItemText(ToolStripItemTextRenderEventArgs e)
         {
+            Font? boldFont = null;
             if (e.Item.Selected)
             {
                 // The "self_check" tag marks the title item. It is drawn bold whether or not it is
                 // hovered; only its colour changes.
                 if (e.Item.Tag != null && e.Item.Tag.ToString() == "self_check")
                 {
-                    e.TextFont = new Font(e.TextFont, FontStyle.Bold);
+                    e.TextFont = boldFont = new Font(e.TextFont, FontStyle.Bold);
                 }
 
                 e.TextColor = GetColor("Launcher.Tray.ItemText.Bg");
@@ -76,7 +77,7 @@ public sealed class TrayIcon
             else if (e.Item.Tag != null && e.Item.Tag.ToString() == "self_check")
             {
                 e.TextColor = GetColor("Launcher.Tray.Button.Title");
-                e.TextFont = new Font(e.TextFont, FontStyle.Bold);
+                e.TextFont = boldFont = new Font(e.TextFont, FontStyle.Bold);
             }
             else
             {
@@ -90,6 +91,7 @@ public sealed class TrayIcon
             e.TextRectangle = new Rectangle(rect.X, rect.Y, rect.Width + 50, rect.Height + 20);
 
             base.OnRenderItemText(e);
+            boldFont?.Dispose();
         }
 
         protected override void OnRenderSeparator(ToolStripSeparatorRenderEventArgs e)
@@ -182,6 +184,7 @@ public sealed class TrayIcon
             // Hiding before disposing removes the icon from the tray at once rather than leaving
             // it until the mouse passes over it.
             _notifyIcon.Visible = false;
+            _notifyIcon.ContextMenuStrip?.Dispose();
             _notifyIcon.Dispose();
             _notifyIcon = null!;
         }
