@@ -142,7 +142,7 @@ public sealed class NotificationStore
         }
     }
 
-    public List<NotificationItem> ReadFromFile()
+    public List<NotificationItem>? ReadFromFile()
     {
         if (!File.Exists(filePath))
             return [];
@@ -158,9 +158,14 @@ public sealed class NotificationStore
             // the new data.
             return data ?? [];
         }
-        catch
+        catch (JsonException)
         {
             return [];
+        }
+        catch
+        {
+            // A file that cannot be read gives null, so no caller saves over the stored notices.
+            return null;
         }
     }
 
@@ -216,6 +221,7 @@ public sealed class NotificationStore
     public void MarkDueAsRead()
     {
         List<NotificationItem>? notificationList = ReadFromFile();
+        if (notificationList == null) return;
 
         // Only notices whose time has come are marked; future ones keep their unread state. The
         // whole file is saved even when nothing changed.

@@ -90,8 +90,9 @@ namespace Launcher
             {
                 Dispatcher.Invoke(() =>
                 {
-                    // Failures without an error code show nothing and leave the clicked button
-                    // disabled.
+                    // ComplexCode carries the client index, so the clicked button can be used again.
+                    // Failures without an error code show nothing.
+                    SetButtonEnabled(int.Parse(msg.ComplexCode), true);
                     if (!string.IsNullOrWhiteSpace(msg.ErrorCode))
                     {
                         string text = LocalizationResource.GetLocalizedTextWithCode(msg.ErrorCode, msg.ComplexCode);
@@ -148,10 +149,8 @@ namespace Launcher
         {
             var button = sender as Button;
             button.IsEnabled = false;
-            // The index is taken from the button name's last digit minus one, so
-            // "MultiGameButton2" gives 1. Renaming a button changes its index or makes the parse
-            // throw.
-            int clientIdx = int.Parse(button.Name.Substring(button.Name.Length - 1)) - 1;
+            // The index is the button's position in the button array.
+            int clientIdx = Array.IndexOf(buttons, button);
 
             await gameConfigHandler.CallWeplatAndConfig(clientIdx);
 

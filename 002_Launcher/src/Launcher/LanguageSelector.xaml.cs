@@ -82,7 +82,7 @@ namespace Launcher
                 null);
             // Tells whether the saved service is still one of the offered services. If it is not,
             // the first service in the list is selected below.
-            var curService = loginServiceName.Contains(curLoginServiceName);
+            var curService = loginServiceName != null && loginServiceName.Contains(curLoginServiceName);
             var isCloseLoginService = ConfigManager.Get(StringTable.hp(798858038), false);
             if (isCloseLoginService)
             {
@@ -131,7 +131,7 @@ namespace Launcher
 
                 var loginServiceItemRadioButton = new RadioButton
                 {
-                    Name = "service_" + item,
+                    Tag = item,
                     GroupName = @"LoginServices",
                     ClickMode = ClickMode.Release
                 };
@@ -139,7 +139,7 @@ namespace Launcher
                 {
                     if (sender is RadioButton serviceRadioButton)
                     {
-                        var serverName = serviceRadioButton.Name.Replace("service_", "");
+                        var serverName = (string)serviceRadioButton.Tag;
                         // The choice is written both to the registry and to the in-memory config.
                         RegistryHelper.SetRegistryValue(ConfigManager.Get<string>(StringTable.hp(798860064), null), StringTable.hp(798858023), serverName);
                         ConfigManager.Set(StringTable.hp(798858023), serverName);

@@ -215,7 +215,7 @@ namespace Launcher
                         }
                         LauncherState.Instance.RunningClientCount--;
                     }
-                    SetSlotEnabled(int.Parse(message.ComplexCode), true);
+                    SetSlotEnabled(int.TryParse(message.ComplexCode, out int index) ? index : -1, true);
                     MessageBox.Show(LocalizationResource.GetLocalizedTextWithCode(message.ErrorCode, string.Empty) + "\n" + ConfigManager.Get<string>("PublisherConfiguration.PublisherName") + "님의 도움이 필요합니다.", ConfigManager.Get<string>("ApplicationConfiguration.ApplicationName"));
                     IsHitTestVisible = true;
                 });
@@ -324,7 +324,7 @@ namespace Launcher
         /// The field order and sizes must match the native OS version structure that RtlGetVersion
         /// fills. CsdVersion is a fixed 128-character buffer.
         /// </summary>
-        [StructLayout(LayoutKind.Sequential)]
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
         private struct OsVersionInfo
         {
             public int Size;

@@ -148,7 +148,7 @@ namespace Launcher
             // The two-letter culture code is upper-cased to match resource codes. Chinese is split
             // by region, so HK and TW map to "CNT" and every other Chinese region maps to "CNS".
             string loc = CultureInfo.CurrentCulture.TwoLetterISOLanguageName.ToUpper();
-            if (loc.Equals("CN"))
+            if (loc.Equals("ZH"))
             {
                 string? countryCode = CultureInfo.CurrentCulture.Name
                                                                 .Split('-')
@@ -261,18 +261,24 @@ namespace Launcher
                 });
             });
 
-            // Unlike the failure handlers, this callback does not marshal to the dispatcher, so it
-            // creates windows on whatever thread raises it.
+            // Like the failure handlers, this callback runs through the dispatcher, so the windows
+            // are created on the UI thread whatever thread raises it.
             _defaultExternalConfig.CallAndConfigCompleted += new Action<bool>((buffer) =>
             {
-                AppState.GetInstance().MainModels.TitleName = ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_COM_TITLENAME_LAUNCHER", null);
+                this.Dispatcher.Invoke(() =>
+                {
+                    AppState.GetInstance().MainModels.TitleName = ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_COM_TITLENAME_LAUNCHER", null);
 
-                ChangeLanguage();
-                // Execute can request shutdown on a duplicate launch. The main window is still
-                // created afterwards, because Shutdown does not return early from this callback.
-                Execute();
-                ShowMainWindow();
-                ShellShortcutHelper.CreateStartMenuShortcut(ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_COM_TITLENAME_LAUNCHER", null), COM_FILENAME_TITLENAME_LAUNCHER, ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_APPNAME", null));
+                    ChangeLanguage();
+                    // Execute requests shutdown on a duplicate launch; Shutdown only queues the
+                    // exit, so no main window or shortcut is created then.
+                    if (!Execute())
+                    {
+                        return;
+                    }
+                    ShowMainWindow();
+                    ShellShortcutHelper.CreateStartMenuShortcut(ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_COM_TITLENAME_LAUNCHER", null), COM_FILENAME_TITLENAME_LAUNCHER, ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_APPNAME", null));
+                });
             });
 
             _defaultExternalConfig.CallAndConfigFailed += new Action<ReturnMessage>(OnConfigFailed);
@@ -284,11 +290,9 @@ namespace Launcher
                     string showMessage = LocalizationResource.GetLocalizedTextWithCode(buffer.ErrorCode, buffer.ComplexCode) ;
                     System.Windows.MessageBox.Show(showMessage + "\n" + ConfigManager.Get<string?>("COM.URL.ASK_Ticket", null) + "\nERS23705",
                                           ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_COM_TITLENAME_LAUNCHER", null));
+                    // Shutdown runs on the UI thread after the user dismisses the message box.
+                    System.Windows.Application.Current.Shutdown();
                 });
-                // Shutdown is called outside the dispatcher call. Because Dispatcher.Invoke blocks
-                // until the message box closes, shutdown still happens only after the user
-                // dismisses it.
-                System.Windows.Application.Current.Shutdown();
             });
 
             // This must run before the configuration call starts, so any CleanPatch file from the
@@ -363,8 +367,8 @@ namespace Launcher
                     System.Windows.MessageBox.Show(showMessage + "\n" + ConfigManager.Get<string?>("COM.URL.ASK_Ticket", null) + "\nERS23705",
                                           ConfigManager.Get<string>("ConfigHandler_ConfigCompleted_COM_TITLENAME_LAUNCHER", null));
                 }
+                System.Windows.Application.Current.Shutdown();
             });
-            System.Windows.Application.Current.Shutdown();
         }
 
         private void ShowMainWindow()
@@ -396,7 +400,7 @@ namespace Launcher
             LocalizationManager.Instance.ChangeLanguage(lang);
         }
 
-        private void Execute()
+        private bool Execute()
         {
             if (!PolicyManager.CheckLaunchDuplicate())
             {
@@ -405,7 +409,9 @@ namespace Launcher
                     System.Windows.MessageBox.Show(LocalizationResource.GetLocalizedTextWithCode("ERS_DUPLICATE_LAUNCH", string.Empty), "Launcher");
                 });
                 Current.Shutdown();
+                return false;
             }
+            return true;
         }
 
         ///

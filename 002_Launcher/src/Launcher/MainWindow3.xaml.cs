@@ -59,11 +59,15 @@ namespace Launcher
         }
 
         /// <summary>
-        /// Opens a link the page hands over in the default browser.
+        /// Opens a link the page hands over in the default browser, when it is an absolute http or
+        /// https link.
         /// </summary>
         public void OpenUrl(string url)
         {
-            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
+            if (Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps))
+            {
+                Process.Start(new ProcessStartInfo(uri.AbsoluteUri) { UseShellExecute = true });
+            }
         }
 
         /// <summary>

@@ -311,7 +311,7 @@ namespace Launcher
                 if (values[0].ToString() == "LanguageResource")
                 {
                     string value = AppState.GetInstance().MainModels.LocalizedResource[values[2].ToString()];
-                    if (value.Contains("{0}") && values[1].ToString() != null)
+                    if (value.Contains("{0}") && values[1] != null)
                     {
                         return string.Format(value, values[1].ToString());
                     }

@@ -40,6 +40,10 @@ namespace App.Languages
 
         public void CloseWindow()
         {
+            lock (_lock)
+            {
+                _instance = null;
+            }
             this.Close();
         }
 

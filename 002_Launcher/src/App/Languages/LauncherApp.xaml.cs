@@ -110,10 +110,8 @@ namespace App.Languages
 
             config.CallAndConfigCompleted += success =>
             {
-                Dispatcher.Invoke(() => { });
-                // Guard runs on whatever thread raised the completion event, not inside the
-                // Dispatcher.Invoke above it.
-                Guard();
+                // Guard opens windows, so it runs on the UI thread whatever thread raised the event.
+                Dispatcher.Invoke(() => Guard());
             };
 
             config.CallAndConfigFailed += error =>
@@ -131,8 +129,8 @@ namespace App.Languages
                         }
                         MessageBox.Show(message + System.Environment.NewLine + ConfigManager.Get<string>("SupporLink") + System.Environment.NewLine + System.Environment.NewLine + " 終了するにはOKをクリックしてください", ConfigManager.Get<string>("AppTitle"));
                     }
+                    Application.Current.Shutdown();
                 });
-                Application.Current.Shutdown();
             };
 
             config.CallAndMIDFailed += MIDerror =>
@@ -141,9 +139,8 @@ namespace App.Languages
                 this.Dispatcher.Invoke(() =>
                 {
                     ExceptionHandler.HandleException(new AppException(MIDerror.ErrorCode, EnumLogLevels.ERROR, MIDerror.Message));
+                    Application.Current.Shutdown();
                 });
-
-                Application.Current.Shutdown();
             };
 
             // LoadConfig is async void and is not awaited. OnStartup goes on to register the
@@ -172,8 +169,10 @@ namespace App.Languages
             // Order matters here: the language from the remote configuration is applied first, so
             // the duplicate-instance message is shown in that language, and the window opens last.
             SetLanguage();
-            SetProcessDuplicate();
-            ExecuteLauncher();
+            if (SetProcessDuplicate())
+            {
+                ExecuteLauncher();
+            }
         }
 
         /// <summary>
@@ -197,15 +196,16 @@ namespace App.Languages
         /// <summary>
         /// 二重起動防止処理
         /// </summary>
-        private void SetProcessDuplicate()
+        private bool SetProcessDuplicate()
         {
-            // Shutdown only queues the exit, so ExecuteLauncher still runs after this method
-            // returns.
+            // Shutdown only queues the exit, so false tells Guard not to open the launcher.
             if (!PolicyManager.CheckLaunchDuplicate())
             {
                 MessageBox.Show(LocalizationResource.GetLocalizedText(EnumResourceKey.MSG_APP_INIT_002));
                 Application.Current.Shutdown();
+                return false;
             }
+            return true;
         }
 
         /// <summary> 

@@ -132,10 +132,8 @@ namespace App.Languages
         {
             Button btn = sender as Button;
             btn.IsEnabled = false;
-            // The server index comes from the last character of the button name, so
-            // "firstMultiButton" gives 't' and int.Parse throws; names must end in a digit such as
-            // 1 or 2.
-            int serverIndex = int.Parse(btn.Name.Substring(btn.Name.Length - 1)) - 1;
+            // The server index is the button's position in the button array.
+            int serverIndex = Array.IndexOf(buttons, btn);
             Console.WriteLine($"{serverIndex}");
             await _configHandler.CallWeplatAndConfig("StartUp.pgf", serverIndex);
         }
@@ -143,7 +141,7 @@ namespace App.Languages
         private async void CallingLicenseServer(object sender, RoutedEventArgs e)
         {
             ((Button)sender).IsEnabled = false;
-            var serverIndex = int.Parse(((Button)sender).Name.Substring(((Button)sender).Name.Length - 1)) - 1;
+            var serverIndex = Array.IndexOf(buttons, (Button)sender);
             await _configHandler.CallWeplatAndConfig("StartUp.pgf", serverIndex);
             // In single-client mode the launcher exits right after the config call returns.
             Application.Current.Shutdown();
@@ -186,10 +184,10 @@ namespace App.Languages
 
             ((Button)buttons[serverIndex]).IsEnabled = false;
 
-            Task.Run(() =>
+            await Task.Run(() =>
             {
                 PolicyManager.CheckMultiClientPolicy(ConfigManager.Get<string>("GameConfig:BaseDirectory"), ConfigManager.Get<int>("GameConfig:ServiceEnvType", 0));
-            }).Wait();
+            });
 
             await Task.Run(() => { _launchHandler.LaunchGameAsync(serverIndex); });
         }
