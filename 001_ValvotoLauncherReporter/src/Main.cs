@@ -61,7 +61,7 @@ namespace Valvoto.Launcher.Reporter
             }
         }
         public static async Task<Dictionary<string, string>>
-            ReportSysMetrics(string paramA, string paramB = "", string paramC = "", string paramD = "", string paramE = "", string paramF = "", string paramG = "")
+            ReportSysMetrics(string token, string url = "", string processName = "", string message = "", string launcherVersion = "", string clientVersionName = "", string clientVersionCode = "")
         {
             try
             {
@@ -70,19 +70,19 @@ namespace Valvoto.Launcher.Reporter
 
                 // Metrics are gathered before the report object is built, so the snapshot taken
                 // here is the one that is serialized and sent.
-                var metrics = await CollectSystemMetricsAsync(paramC, paramD, paramF, paramG);
+                var metrics = await CollectSystemMetricsAsync(processName, message, clientVersionName, clientVersionCode);
 
                 var report = new
                 {
                     mid = MID,
                     timestamp = DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss"),
-                    token = paramA,
-                    launcher_version = paramE,
+                    token = token,
+                    launcher_version = launcherVersion,
                     metrics = metrics,
                 };
 
                 string systemMetricsJson = JsonConvert.SerializeObject(report, Formatting.None);
-                bool success = await SendTokenizedJsonRequest(paramA, paramB, systemMetricsJson);
+                bool success = await SendTokenizedJsonRequest(token, url, systemMetricsJson);
 
                 // Returns the machine ID even when sending failed; "response" holds "True" or
                 // "False".
@@ -97,7 +97,7 @@ namespace Valvoto.Launcher.Reporter
         }
 
         public static async Task<string>
-            ReportMID(string paramA, string paramB = "", string paramC = "", string paramD = "", string paramF = "", string paramG = "")
+            ReportMID(string token, string url = "", string processName = "", string message = "", string clientVersionName = "", string clientVersionCode = "")
         {
             try
             {
@@ -105,12 +105,12 @@ namespace Valvoto.Launcher.Reporter
                 // Ensure metrics are loaded efficiently (will only collect if not already done)
                 LoadSystemMetricsIfNeeded();
 
-                var metrics = await CollectSystemMetricsAsync(paramC, paramD, paramF, paramG);
+                var metrics = await CollectSystemMetricsAsync(processName, message, clientVersionName, clientVersionCode);
 
                 var structured = new
                 {
                     mid = MID,
-                    launcher_version = paramA,
+                    launcher_version = token,
                     launcher_uuid = metrics.launcher_uuid,
                     boot_disk = metrics.boot_disk,
                     board_uuid = metrics.board?["id"],
@@ -123,7 +123,7 @@ namespace Valvoto.Launcher.Reporter
                 };
 
                 string systemMetricsJson = JsonConvert.SerializeObject(structured, Formatting.None);
-                bool success = await SendBearerTokenizedJsonRequest(paramA, paramB, systemMetricsJson);
+                bool success = await SendBearerTokenizedJsonRequest(token, url, systemMetricsJson);
 
                 // Returns the text "True" or "False" on normal completion and an exception message
                 // otherwise, so callers cannot tell the two apart by type.
@@ -159,7 +159,7 @@ namespace Valvoto.Launcher.Reporter
                         // Reuse cached static metrics and only collect dynamic/necessary ones
                         _staticMetricsCache.cpu = GetCpuInfo();
                         _staticMetricsCache.ram = GetRamInfo();
-                        _staticMetricsCache.boot_disk = Test_GetBootDisk();
+                        _staticMetricsCache.boot_disk = GetBootDisk();
                         _staticMetricsCache.disk = GetDiskInfo();
                         _staticMetricsCache.gpu = GetGpuInfo();
                         _staticMetricsCache.board = GetBoardInfo();
@@ -259,19 +259,16 @@ namespace Valvoto.Launcher.Reporter
 
         private static async Task<bool> SendBearerTokenizedJsonRequest(string token, string url, string jsonString)
         {
-            string bearerToken = token;
-            string baseUrl = url;
-
             try
             {
                 using (var client = new HttpClient())
                 {
                     // The path is appended by plain concatenation, so a base URL that ends in a
                     // slash produces a double slash.
-                    var request = new HttpRequestMessage(HttpMethod.Post, baseUrl + "/requests");
+                    var request = new HttpRequestMessage(HttpMethod.Post, url + "/requests");
                     var content = new StringContent(jsonString, Encoding.UTF8, "application/json");
 
-                    request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", bearerToken);
+                    request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", token);
                     request.Content = content;
 
                     var response = await client.SendAsync(request);
@@ -288,16 +285,16 @@ namespace Valvoto.Launcher.Reporter
             }
         }
 
-        private static string CreateMD5(string input)
+        private static string CreateSHA256(string input)
         {
             try
             {
                 // The hash is written as 64 uppercase hex characters, two per byte of the 32-byte
                 // digest; any exception gives an empty string.
-                using (var md5 = SHA256.Create())
+                using (var sha256 = SHA256.Create())
                 {
                     byte[] inputBytes = Encoding.UTF8.GetBytes(input);
-                    byte[] hashBytes = md5.ComputeHash(inputBytes);
+                    byte[] hashBytes = sha256.ComputeHash(inputBytes);
 
                     StringBuilder sb = new StringBuilder();
                     for (int i = 0; i < hashBytes.Length; i++)
@@ -417,7 +414,7 @@ namespace Valvoto.Launcher.Reporter
                     // Only the first BIOS instance is read.
                     foreach (ManagementBaseObject biosObj in searcher.Get())
                     {
-                        var biosDate = ((ManagementObject)biosObj)["ReleaseDate"]?.ToString()?.ToUpper();
+                        var biosDate = biosObj["ReleaseDate"]?.ToString()?.ToUpper();
                         return new Dictionary<string, string>
                         {
                             { "UUID", biosDate }
@@ -581,7 +578,7 @@ namespace Valvoto.Launcher.Reporter
             }
         }
 
-        private static string Test_GetBootDisk()
+        private static string GetBootDisk()
         {
             try
             {
@@ -682,9 +679,7 @@ namespace Valvoto.Launcher.Reporter
 
                         try
                         {
-                            DateTime start_time = process.StartTime;
-                            start_time = start_time.ToUniversalTime();
-                            startTime = start_time.ToString("yyyy-MM-dd HH:mm:ss");
+                            startTime = process.StartTime.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss");
                         }
                         catch (Exception)
                         {
@@ -716,11 +711,11 @@ namespace Valvoto.Launcher.Reporter
                             { "start_time", startTime }
                         });
                     }  
-                    catch (Exception ex3)
+                    catch (Exception ex)
                     {
                         result.Add(new Dictionary<string, string>
                         {
-                            { "message", ex3.Message }
+                            { "message", ex.Message }
                         });
                     }  
                     finally
