@@ -20,31 +20,31 @@ internal sealed class ImageResources
 
     internal static void SetResourceCulture(global::System.Globalization.CultureInfo value) => resourceCulture = value;
 
-    internal static System.Drawing.Bitmap GetImage01() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_back", resourceCulture);
+    internal static System.Drawing.Bitmap GetBackIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_back", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage02() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_eula", resourceCulture);
+    internal static System.Drawing.Bitmap GetEulaIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_eula", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage03() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_home", resourceCulture);
+    internal static System.Drawing.Bitmap GetHomeIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_home", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage04() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_maxsize", resourceCulture);
+    internal static System.Drawing.Bitmap GetMaxSizeIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_maxsize", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage05() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_minsize", resourceCulture);
+    internal static System.Drawing.Bitmap GetMinSizeIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_minsize", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage06() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_pause", resourceCulture);
+    internal static System.Drawing.Bitmap GetPauseIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_pause", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage07() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_popup_close", resourceCulture);
+    internal static System.Drawing.Bitmap GetPopupCloseIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_popup_close", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage08() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_setting", resourceCulture);
+    internal static System.Drawing.Bitmap GetSettingIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_setting", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage09() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_stop", resourceCulture);
+    internal static System.Drawing.Bitmap GetStopIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_stop", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage10() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_tool_close", resourceCulture);
+    internal static System.Drawing.Bitmap GetToolCloseIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_tool_close", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage11() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_touch_down", resourceCulture);
+    internal static System.Drawing.Bitmap GetTouchDownIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_touch_down", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage12() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_touch_up", resourceCulture);
+    internal static System.Drawing.Bitmap GetTouchUpIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_touch_up", resourceCulture);
 
-    internal static System.Drawing.Bitmap GetImage13() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_xclose", resourceCulture);
+    internal static System.Drawing.Bitmap GetXCloseIcon() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_xclose", resourceCulture);
 
     internal static System.Drawing.Bitmap GetImage14() => (System.Drawing.Bitmap)GetResourceManager().GetObject("ic_image_14", resourceCulture);
 

@@ -44,15 +44,15 @@ public sealed class NotificationStore
     /// <summary>
     /// Save all notifications to a JSON file
     /// </summary>
-    public void SaveToFile(List<NotificationItem> notifyes)
+    public void SaveToFile(List<NotificationItem> notifications)
     {
         try
         {
             // A null list is ignored rather than written, so the file is never emptied by a null
             // argument.
-            if (notifyes == null) return;
+            if (notifications == null) return;
 
-            string json = JsonConvert.SerializeObject(notifyes, Formatting.Indented);
+            string json = JsonConvert.SerializeObject(notifications, Formatting.Indented);
             File.WriteAllText(filePath, json);
         }
         catch (Exception ex)
@@ -85,26 +85,26 @@ public sealed class NotificationStore
         }
     }
 
-    public void SaveNotification(NotificationItem notifyes)
+    public void SaveNotification(NotificationItem notification)
     {
         try
         {
-            if (notifyes == null) return;
+            if (notification == null) return;
 
             var notifications = ReadFromFile();
-            var index = notifications.FirstOrDefault(n => n.Id == notifyes.Id);
-            if (index != null)
+            var stored = notifications.FirstOrDefault(n => n.Id == notification.Id);
+            if (stored != null)
             {
                 // The incoming item replaces the stored one, but the stored read state is copied
                 // back so re-saving a notice never marks it unread again.
-                var oldIndex = notifications.IndexOf(index);
-                bool oldIndexRead = index.IsRead;
-                notifications[oldIndex] = notifyes;
-                notifications[oldIndex].IsRead = oldIndexRead;
+                var storedIndex = notifications.IndexOf(stored);
+                bool storedIsRead = stored.IsRead;
+                notifications[storedIndex] = notification;
+                notifications[storedIndex].IsRead = storedIsRead;
             }
             else
             {
-                notifications.Add(notifyes);
+                notifications.Add(notification);
             }
             SaveToFile(notifications);
         }
@@ -114,14 +114,14 @@ public sealed class NotificationStore
         }
     }
 
-    public void RemoveById(string guid)
+    public void RemoveById(string id)
     {
         try
         {
-            if (string.IsNullOrEmpty(guid)) return;
+            if (string.IsNullOrEmpty(id)) return;
 
             var notifications = ReadFromFile();
-            var notification = notifications.FirstOrDefault(n => n.Id == guid);
+            var notification = notifications.FirstOrDefault(n => n.Id == id);
             if (notification != null)
             {
                 notifications.Remove(notification);
@@ -130,7 +130,7 @@ public sealed class NotificationStore
 
             // The shown list is updated even when the id was not in the file, so a notice that is
             // only displayed still disappears.
-            var currentNotification = Notifications.FirstOrDefault(n => n.Id == guid);
+            var currentNotification = Notifications.FirstOrDefault(n => n.Id == id);
             if (currentNotification != null)
             {
                 Notifications.Remove(currentNotification);
@@ -138,7 +138,7 @@ public sealed class NotificationStore
         }
         catch (Exception ex)
         {
-            Console.WriteLine(StringTable.hp(798860661) + guid + StringTable.hp(798860717) + ex.Message);
+            Console.WriteLine(StringTable.hp(798860661) + id + StringTable.hp(798860717) + ex.Message);
         }
     }
 
@@ -202,10 +202,8 @@ public sealed class NotificationStore
     {
         try
         {
-            string targetId = id;
-
             List<NotificationItem>? notificationList = ReadFromFile();
-            NotificationItem? targetNotification = notificationList.FirstOrDefault(n => n.Id == targetId);
+            NotificationItem? targetNotification = notificationList.FirstOrDefault(n => n.Id == id);
 
             if (targetNotification != null)
             {
@@ -238,31 +236,31 @@ public sealed class NotificationStore
         SaveToFile(notificationList);
     }
 
-    public void UpdateUnreadFlag(List<NotificationItem>? notifyes)
+    public void UpdateUnreadFlag(List<NotificationItem>? notifications)
     {
         // A null argument falls back to the filtered list, so the flag reflects only due notices
         // for the current environment.
-        notifyes ??= LoadNotifications();
-        bool hasUnreadMessage = notifyes.Any(n => !n.IsRead);
+        notifications ??= LoadNotifications();
+        bool hasUnreadMessage = notifications.Any(n => !n.IsRead);
         AppState.GetInstance().MainModels.UnreadNotify = hasUnreadMessage;
     }
 
-    public List<NotificationItem> RemoveExpired(List<NotificationItem>? notifyes)
+    public List<NotificationItem> RemoveExpired(List<NotificationItem>? notifications)
     {
-        if (notifyes == null)
+        if (notifications == null)
             return [];
 
         // Example: at noon UTC on the 10th the cutoff is noon on the 3rd, and anything stamped
         // earlier is removed.
         var cutoffDate = DateTime.UtcNow.AddDays(-7);
         // Removes from the caller's list in place, so the caller sees the shortened list too.
-        int incnt = notifyes.RemoveAll(n => n.UTCTime < cutoffDate);
+        int removedCount = notifications.RemoveAll(n => n.UTCTime < cutoffDate);
 
-        if (incnt > 0)
+        if (removedCount > 0)
         {
-            SaveToFile(notifyes);
+            SaveToFile(notifications);
         }
 
-        return notifyes;
+        return notifications;
     }
 }

@@ -304,16 +304,15 @@ public sealed class TrayIcon
     /// </summary>
     private static void AddMenu(ContextMenuStrip contextMenu, MenuLocalization menu)
     {
-        var menuEmbeded = menu;
-        if (string.IsNullOrWhiteSpace(menuEmbeded.title))
+        if (string.IsNullOrWhiteSpace(menu.title))
         {
             return;
         }
 
-        var menuItem = new ToolStripMenuItem(menuEmbeded.title);
+        var menuItem = new ToolStripMenuItem(menu.title);
         menuItem.Padding = new Padding(0, 10, 0, 10);
         menuItem.Size = new System.Drawing.Size(30, 20);
-        if (!string.IsNullOrWhiteSpace(menuEmbeded.url))
+        if (!string.IsNullOrWhiteSpace(menu.url))
         {
             menuItem.Click += (_, _) =>
             {
@@ -321,7 +320,7 @@ public sealed class TrayIcon
                 {
                     // UseShellExecute lets the shell open a URL in the default browser instead of
                     // treating it as an executable.
-                    Process.Start(new ProcessStartInfo { FileName = menuEmbeded.url, UseShellExecute = true });
+                    Process.Start(new ProcessStartInfo { FileName = menu.url, UseShellExecute = true });
                 }
                 catch (Exception ex)
                 {
