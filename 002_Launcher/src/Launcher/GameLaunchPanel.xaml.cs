@@ -173,19 +173,17 @@ namespace Launcher
         /// Update check, then policy check, then launch, each awaited in that order. The button is
         /// disabled again because a failure path may have re-enabled it.
         /// </summary>
-        private async Task GameConfigHandler_CallAndConfigSuccess(bool arg1, int clientIdx)
+        private async Task GameConfigHandler_CallAndConfigSuccess(bool result, int clientIdx)
         {
             await UpdateManager.Instance.CheckGameUpdate();
 
             buttons[clientIdx].IsEnabled = false;
 
-            var multiCheckTask = Task.Run(() => PolicyManager.CheckMultiClientPolicy(
+            await Task.Run(() => PolicyManager.CheckMultiClientPolicy(
                 ConfigManager.Get<string>(StringTable.hp(798862222)),
                 ConfigManager.Get<int>(StringTable.hp(798862230), 0)));
-            await multiCheckTask;
 
-            var launchTask = Task.Run(() => gameStart.LaunchGameAsync(clientIdx));
-            await launchTask;
+            await Task.Run(() => gameStart.LaunchGameAsync(clientIdx));
         }
 
         /// <summary>

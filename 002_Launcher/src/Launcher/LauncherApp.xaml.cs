@@ -378,8 +378,7 @@ namespace Launcher
             string windowType = ConfigManager.Get<string>("COM.UI.MainWindowType", null);
             if (windowType == "MainWindow2")
             {
-                var mainWindow2 = new MainWindow2();
-                Current.MainWindow = mainWindow2;
+                Current.MainWindow = new MainWindow2();
                 return;
             }
             if (windowType == "MainWindow3")
@@ -433,11 +432,11 @@ namespace Launcher
             if (File.Exists(cleanPatchPath))
             {
                 File.Delete(cleanPatchPath);
-                var processName = "SOFTWARE\\" + Path.GetFileNameWithoutExtension(currentPath);
+                var registryPath = "SOFTWARE\\" + Path.GetFileNameWithoutExtension(currentPath);
                 var newName = Path.Combine(currentDir, currentName);
                 // Opening the key for writing under HKLM fails without write access, and the
                 // missing-key case is skipped.
-                using (var reg = Registry.LocalMachine.OpenSubKey(processName, true))
+                using (var reg = Registry.LocalMachine.OpenSubKey(registryPath, true))
                 {
                     if (reg != null)
                         reg.SetValue("CleanPatchPath", newName, RegistryValueKind.String);

@@ -17,8 +17,8 @@ namespace Launcher
     {
         public event EventHandler ClosedBtnClicked;
 
-        private NotificationStore _manager = NotificationStore.GetInstance();
-        private ToastScheduler _scheduledManager = ToastScheduler.GetInstance();
+        private NotificationStore _store = NotificationStore.GetInstance();
+        private ToastScheduler _toastScheduler = ToastScheduler.GetInstance();
         public NotificationPanel()
         {
             InitializeComponent();
@@ -26,8 +26,8 @@ namespace Launcher
 
             // Called before the list is bound so the unread flag matches the stored state from the
             // first render.
-            _manager.UpdateUnreadFlag(null);
-            NotificationList.ItemsSource = _manager.Notifications;
+            _store.UpdateUnreadFlag(null);
+            NotificationList.ItemsSource = _store.Notifications;
 
             // Each time a scheduled toast fires, the panel reloads, so a notice that has become
             // due shows up in the list.
@@ -35,11 +35,11 @@ namespace Launcher
         }
         public void RefreshBanner()
         {
-            _manager.Reload();
+            _store.Reload();
             // With no notifications the banner row shrinks to zero height and the ListContainer
             // grid is shown; it shares row 2 with the list. When notifications exist, the banner
             // row returns to 30 and ListContainer is collapsed.
-            if(_manager.Notifications.Count == 0)
+            if(_store.Notifications.Count == 0)
             {
                 BannerRow.Height = new GridLength(0);
                 ListContainer.Visibility = Visibility.Visible;
@@ -50,7 +50,7 @@ namespace Launcher
                 ListContainer.Visibility = Visibility.Collapsed;
             }
             // Runs after the reload so the unread flag reflects the freshly loaded list.
-            _manager.UpdateUnreadFlag(null);
+            _store.UpdateUnreadFlag(null);
         }
 
         // 공지사항 추가 이벤트를 외부에서 호출할 수 있도록 메서드 제공
@@ -71,7 +71,7 @@ namespace Launcher
             // UI 스레드에서 안전하게 메시지 추가
             Application.Current.Dispatcher.Invoke(() =>
             {
-                _manager.SaveNotification(newNotification);
+                _store.SaveNotification(newNotification);
                 RefreshBanner();
             });
         }
@@ -80,7 +80,7 @@ namespace Launcher
         {
             try
             {
-                _manager.RemoveById(id);
+                _store.RemoveById(id);
     
             }
             catch (Exception ex)
@@ -96,7 +96,7 @@ namespace Launcher
                 // Language, so it must hold a language code for any payload to match; otherwise
                 // the default-language payload is used.
                 var titleLocal = Valvoto.Launcher.Localization.LocalizationManager.Instance.GetMessage("@Localization.UI_MAINPAGE_TIP");
-                var messages = _manager.ReadFromFile();
+                var messages = _store.ReadFromFile();
                 if(messages != null)
                 {
                     foreach(var msg in messages)
@@ -118,7 +118,7 @@ namespace Launcher
 
                                 if (content != null)
                                 {
-                                    await _scheduledManager.ScheduleToastAsync(
+                                    await _toastScheduler.ScheduleToastAsync(
                                         msg.Id,
                                         content.Title,
                                         content.Message,
@@ -142,8 +142,6 @@ namespace Launcher
         {
             // 부모 윈도우로 이벤트 전달
             ClosedBtnClicked?.Invoke(this, EventArgs.Empty);
-
-            var x = DateTime.Now.ToString("yyyyMMddHH");
         }
 
         private void messages_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -189,7 +187,7 @@ namespace Launcher
                     if (!selectedNotification.IsRead)
                     {
                         selectedNotification.IsRead = true;
-                        _manager.SetReadState(selectedNotification.Id, true);
+                        _store.SetReadState(selectedNotification.Id, true);
                     }
                 }
                 RefreshBanner();
@@ -213,7 +211,7 @@ namespace Launcher
             NotificationItem notification = button.DataContext as NotificationItem;
             if (notification != null)
             {
-                _manager.RemoveById(notification.Id);
+                _store.RemoveById(notification.Id);
                 RefreshBanner();
             }
         }
@@ -221,7 +219,7 @@ namespace Launcher
         private void DelAll_Click(object sender, RoutedEventArgs e)
         {
             // Delete all marks the due notices as read instead of removing them.
-            _manager.MarkDueAsRead();
+            _store.MarkDueAsRead();
             RefreshBanner();
         }
 

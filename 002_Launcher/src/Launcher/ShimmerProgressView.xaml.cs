@@ -47,19 +47,19 @@ namespace Launcher
             {
                 var stop = (GradientStop)progressBar.Template.FindName(StringTable.hp(798858429) + (5 + i), progressBar);
 
-                const double a1 = -1.2;
-                const double d = 1;
-                const double a3 = 0.2;
+                const double from = -1.2;
+                const double to = 1;
+                const double delay = 0.2;
 
-                var anone = new DoubleAnimation
+                var offsetAnimation = new DoubleAnimation
                 {
-                    From = a1 + a3 * i,
-                    To = d + a3 * i,
+                    From = from + delay * i,
+                    To = to + delay * i,
                     Duration = TimeSpan.FromSeconds(3.0),
                     RepeatBehavior = RepeatBehavior.Forever
                 };
 
-                stop.BeginAnimation(GradientStop.OffsetProperty, anone);
+                stop.BeginAnimation(GradientStop.OffsetProperty, offsetAnimation);
             }
         }
         #endregion

@@ -20,7 +20,6 @@ namespace Launcher
         /// </summary>
         private void GameExitButton_Click(object sender, RoutedEventArgs e)
         {
-            var window = Window.GetWindow(this);
             RequestShutdown?.Invoke();
         }
 

@@ -31,8 +31,8 @@ namespace Launcher
             InitializeComponent();
             DataContext = AppState.GetInstance().MainModels;
 
-            Initializeanguage();
-            InitializePlaingTime();
+            InitializeLanguage();
+            InitializePlayingTime();
             InitializeCloseOptions();
 
             isInitialized = true;
@@ -53,7 +53,7 @@ namespace Launcher
             }
         }
 
-        private void Initializeanguage()
+        private void InitializeLanguage()
         {
             string selectLanguage = ConfigManager.Get<string>("Lang", null);
             AppState.GetInstance().MainModels.LocalizedResource = LocalizationManager.Instance.GetResourcesDictionary(selectLanguage);
@@ -104,7 +104,7 @@ namespace Launcher
             }
         }
 
-        private void InitializePlaingTime()
+        private void InitializePlayingTime()
         {
             // Both toggles are set up only when playtime display is enabled; otherwise their whole
             // group stays hidden.
@@ -193,11 +193,11 @@ namespace Launcher
                     radioButton.ClickMode = ClickMode.Release;
                     radioButton.Checked += (s, e) =>
                     {
-                        if (s is RadioButton)
+                        if (s is RadioButton checkedButton)
                         {
                             // The option is recovered by removing the prefix from the button name,
                             // so an option name must also be valid as a WPF element name.
-                            var value = (s as RadioButton).Name.Replace("activeCloseProgram", string.Empty);
+                            var value = checkedButton.Name.Replace("activeCloseProgram", string.Empty);
                             RegistryHelper.SetRegistryValue(ConfigManager.Get<string>("ProgramDataPath"), "ActiveProgramCloseOption", value);
                             ConfigManager.Set<string>("ActiveProgramCloseOption", value);
                         }
@@ -304,8 +304,8 @@ namespace Launcher
                     object format = values[1];
                     // For example "서버 Alpha" becomes " Alpha" before formatting, so the kept text
                     // still carries its leading space.
-                    string replce = System.Text.RegularExpressions.Regex.Replace(values[2].ToString(), "[가-힣ㄱ-ㅎㅏ-ㅣ]", string.Empty);
-                    return string.Format(format.ToString(), replce);
+                    string replaced = System.Text.RegularExpressions.Regex.Replace(values[2].ToString(), "[가-힣ㄱ-ㅎㅏ-ㅣ]", string.Empty);
+                    return string.Format(format.ToString(), replaced);
                 }
 
                 if (values[0].ToString() == "LanguageResource")

@@ -21,16 +21,16 @@ namespace App.Languages
             DataContext = AppState.GetInstance().MainModels;
         }
 
-        private string _Value;
+        private string _message;
 
         public string GetMessage()
         {
-            return _Value;
+            return _message;
         }
 
         public void SetMessage(string value)
         {
-            _Value = value;
+            _message = value;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)

@@ -32,7 +32,6 @@ namespace App.Languages
 
         private void CloseMainScreen(object sender, RoutedEventArgs e)
         {
-            var mainWindow = Window.GetWindow(this);
             // Invokes every registered handler, or does nothing if none are registered.
             _closeAction?.Invoke();
         }

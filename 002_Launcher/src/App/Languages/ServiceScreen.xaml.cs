@@ -182,7 +182,7 @@ namespace App.Languages
         {
             await UpdateManager.Instance.CheckGameUpdate("StartUp.pgf");
 
-            ((Button)buttons[serverIndex]).IsEnabled = false;
+            buttons[serverIndex].IsEnabled = false;
 
             await Task.Run(() =>
             {
