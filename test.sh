@@ -17,7 +17,7 @@ fi
 
 # The reporter is .NET Framework code: its tests run under Mono.
 runner=$(ls -d "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
-out=$(mono "$runner" 001_ValvotoLauncherReporter/tests/bin/Debug/net48/Reporter.Tests.dll -noshadow 2>&1)
+out=$(mono "$runner" ValvotoLauncherReporter/tests/bin/Debug/net48/Reporter.Tests.dll -noshadow 2>&1)
 echo "$out"
 summary=$(echo "$out" | grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' | tail -1)
 if [ -n "$summary" ]; then
@@ -28,7 +28,7 @@ else
 fi
 
 # The launcher's classes that touch no WPF or WinForms type are tested under .NET.
-out=$(dotnet test 002_Launcher/tests/Launcher.Tests.csproj --no-build 2>&1)
+out=$(dotnet test Launcher/tests/Launcher.Tests.csproj --no-build 2>&1)
 echo "$out"
 summary=$(echo "$out" | grep -o 'Failed: *[0-9]*, Passed: *[0-9]*' | tail -1)
 if [ -n "$summary" ]; then
