@@ -53,8 +53,7 @@ namespace App.Languages
             if (langCode == "EN")
             {
                 var region = cultureInfo.Name.Split('-').LastOrDefault();
-                var land = (region == "GB" || region == "US") ? "EN" : "EN_INT";
-                langCode = land;
+                langCode = (region == "GB" || region == "US") ? "EN" : "EN_INT";
             }
             LocalizationManager.Instance.ChangeLanguage(langCode);
 
@@ -92,15 +91,15 @@ namespace App.Languages
                     }
 
                     string urlSheet = Path.GetFileNameWithoutExtension(Process.GetCurrentProcess().MainModule.ModuleName);
-                    var dictonaryURL = EmbededManager.Instance.LoadEmbeddedResources(EnumEmbededType.FallBackURL, null, ConfigManager.Get<string>("DefaultWebsiteUrl"));
+                    var fallbackUrls = EmbededManager.Instance.LoadEmbeddedResources(EnumEmbededType.FallBackURL, null, ConfigManager.Get<string>("DefaultWebsiteUrl"));
 
-                    if (dictonaryURL.ContainsKey(urlSheet))
+                    if (fallbackUrls.ContainsKey(urlSheet))
                     {
-                        ConfigManager.Set("DefaultWebsiteUrl", dictonaryURL[urlSheet]);
+                        ConfigManager.Set("DefaultWebsiteUrl", fallbackUrls[urlSheet]);
                     }
                     else
                     {
-                        ConfigManager.Set("DefaultWebsiteUrl", dictonaryURL["default"]);
+                        ConfigManager.Set("DefaultWebsiteUrl", fallbackUrls["default"]);
                     }
 
                     System.Diagnostics.Process.Start(new ProcessStartInfo(ConfigManager.Get<string>("DefaultWebsiteUrl")) { UseShellExecute = true });
